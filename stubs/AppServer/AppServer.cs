@@ -28,7 +28,7 @@ namespace AppServer
         public static ServiceHost Abrir(int pPuerto)
         {
             ServiceHost mbbHost = new ServiceHost(typeof(AppServerService));
-            mbbHost.AddServiceEndpoint(typeof(IAppServerService), new NetTcpBinding(SecurityMode.None), "net.tcp://localhost:" + pPuerto + "/IAppServerService");
+            mbbHost.AddServiceEndpoint(typeof(IAppServerService), new NetTcpBinding(SecurityMode.None), "net.tcp://localhost:" + pPuerto + "/" + typeof(IAppServerService).Name);
             mbbHost.Open();
             return mbbHost;
         }
@@ -37,7 +37,7 @@ namespace AppServer
         {
             using (ServiceHost mbbHost = Abrir(int.Parse(args[0])))
             {
-                Console.WriteLine("Servidor de aplicaciones sustituto escuchando en net.tcp://localhost:" + args[0] + "/IAppServerService");
+                Console.WriteLine("Servidor de aplicaciones sustituto escuchando en " + mbbHost.Description.Endpoints[0].Address);
                 Thread.Sleep(Timeout.Infinite);
             }
         }
