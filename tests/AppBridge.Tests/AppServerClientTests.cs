@@ -1,6 +1,7 @@
 using System;
 using System.Net;
 using System.Net.Sockets;
+using System.Reflection;
 using System.Runtime.InteropServices;
 using System.ServiceModel;
 using AppServer;
@@ -150,6 +151,18 @@ namespace AppBridge.Tests
             g_host.Close();
             g_host = AppServerService.Abrir(g_puerto);
             Assert.Equal("Usuario requerido", Assert.Throws<COMException>(() => Leer("pedidos", -1, out mbbLeidas, DBNull.Value)).Message);
+
+            // Si se agota el tiempo de espera, el servidor pudo haber terminado la llamada: no se repite.
+            Entrar();
+            ((IContextChannel)typeof(AppServerClient).GetField("com", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(g_cliente)).OperationTimeout = TimeSpan.FromMilliseconds(500);
+            lock (typeof(AppServerService).GetField("g_proveedores", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null))
+            {
+                Assert.Throws<COMException>(() => Guardar("pedidos", "d2"));
+                Assert.Throws<COMException>(() => g_cliente.EjecutarSQL(new object[] { "SELECT 1" }, out mbbSalida, out mbbError));
+            }
+            g_cliente.Set_Appserver("localhost", g_puerto.ToString());
+            Entrar();
+            Assert.Equal("d1\nd2", Leer("pedidos", -1, out mbbLeidas, DBNull.Value));
         }
 
         [Fact]

@@ -76,13 +76,7 @@ namespace AppBridge
             }
             catch (TimeoutException Ex)
             {
-                InicializaServer();
-                object mbbOut = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
-
-                if (mbbOut == null)
-                    return DBNull.Value;
-                else
-                    return mbbOut;
+                throw ObtenerComException(Ex.GetType().FullName + Message);
             }
             catch (Exception Ex)
             {
@@ -526,11 +520,7 @@ namespace AppBridge
             }
             catch (TimeoutException Ex)
             {
-                InicializaServer();
-                pin = (object[])pDataIN;
-                resultado = com.EjecutarSQL(pin, out pdat, out pStError);
-                pDataOUT = pdat;
-                return resultado;
+                throw ObtenerComException(Ex.GetType().FullName + "  " + Message);
             }
             catch (System.Exception Ex)
             {
