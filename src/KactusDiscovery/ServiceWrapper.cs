@@ -13,7 +13,7 @@ namespace KactusDiscovery
         /// <param name="valueB">Puerto TCP.</param>
         public ServiceWrapper(string valueA, string valueB)
         {
-            NetTcpBinding mbbBinding = new NetTcpBinding(SecurityMode.None);
+            NetTcpBinding mbbBinding = new NetTcpBinding(SecurityMode.Transport);
             EndpointAddress mbbDireccion = new EndpointAddress("net.tcp://" + valueA + ":" + valueB + "/" + typeof(T).Name);
             g_channel = new ChannelFactory<T>(mbbBinding, mbbDireccion).CreateChannel();
         }

@@ -28,7 +28,7 @@ namespace AppServer
         public static ServiceHost Abrir(int pPuerto)
         {
             ServiceHost mbbHost = new ServiceHost(typeof(AppServerService));
-            mbbHost.AddServiceEndpoint(typeof(IAppServerService), new NetTcpBinding(SecurityMode.None), "net.tcp://localhost:" + pPuerto + "/" + typeof(IAppServerService).Name);
+            mbbHost.AddServiceEndpoint(typeof(IAppServerService), new NetTcpBinding(SecurityMode.Transport), "net.tcp://localhost:" + pPuerto + "/" + typeof(IAppServerService).Name);
             mbbHost.Open();
             return mbbHost;
         }
