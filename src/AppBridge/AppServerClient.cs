@@ -11,7 +11,7 @@ namespace AppBridge
     [Guid("3AA3A88A-CB15-4ADD-AB57-825FE6E2DC5D"), ComVisible(true)]
     public interface IAppServerClient
     {
-        void Set_Appserver(string valueA, string valueB);
+        void Set_Appserver(string pStServidor, string pStPuerto);
         int ProgramLogin(object p_data_in, out object p_data_out, out string p_txtError);
         int Generic(object pDataIN, out object pDataOUT);
         DateTime BuscarFechaServidor();
@@ -36,12 +36,12 @@ namespace AppBridge
         object g_data_in;
         object g_data_out;
         string g_Txterror;
-        string g_valueA;
-        string g_valueB;
+        string g_servidor;
+        string g_puerto;
 
         private void InicializaServer()
         {
-            Set_Appserver(g_valueA, g_valueB);
+            Set_Appserver(g_servidor, g_puerto);
             int mbbRes = this.ProgramLogin(g_data_in, out g_data_out, out g_Txterror);
             if (mbbRes == 1)
                 throw new COMException(g_Txterror);
@@ -280,11 +280,11 @@ namespace AppBridge
             }
         }
 
-        public void Set_Appserver(string valueA, string valueB)
+        public void Set_Appserver(string pStServidor, string pStPuerto)
         {
-            g_valueA = valueA;
-            g_valueB = valueB;
-            com = new KactusDiscovery.ServiceWrapper<IAppServerService>(valueA, valueB).Channel;
+            g_servidor = pStServidor;
+            g_puerto = pStPuerto;
+            com = new KactusDiscovery.ServiceWrapper<IAppServerService>(pStServidor, pStPuerto).Channel;
         }
 
         public int ProgramLogin(object p_data_in, out object p_data_out, out string p_txtError)

@@ -9,12 +9,12 @@ namespace KactusDiscovery
     {
         private readonly T g_channel;
 
-        /// <param name="valueA">Nombre del servidor.</param>
-        /// <param name="valueB">Puerto TCP.</param>
-        public ServiceWrapper(string valueA, string valueB)
+        /// <param name="pStServidor">Nombre del servidor.</param>
+        /// <param name="pStPuerto">Puerto TCP.</param>
+        public ServiceWrapper(string pStServidor, string pStPuerto)
         {
             NetTcpBinding mbbBinding = new NetTcpBinding(SecurityMode.Transport);
-            EndpointAddress mbbDireccion = new EndpointAddress("net.tcp://" + valueA + ":" + valueB + "/" + typeof(T).Name);
+            EndpointAddress mbbDireccion = new EndpointAddress("net.tcp://" + pStServidor + ":" + pStPuerto + "/" + typeof(T).Name);
             g_channel = new ChannelFactory<T>(mbbBinding, mbbDireccion).CreateChannel();
         }
 
