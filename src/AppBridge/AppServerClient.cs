@@ -90,9 +90,9 @@ namespace AppBridge
             if (Params is DBNull) Params = "";
 
             object[] mbbObject;
-            if ((Params is object[]) && !(Params is DBNull))
+            if (Params is object[])
             {
-                mbbObject = (object[])(Params);
+                mbbObject = (object[])Params;
             }
             else
             {
@@ -102,8 +102,7 @@ namespace AppBridge
 
             try
             {
-                object mbbData;
-                mbbData = com.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref mbbObject, ref OwnerData);
+                object mbbData = com.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref mbbObject, ref OwnerData);
                 Params = "";
                 return mbbData;
             }
@@ -115,8 +114,7 @@ namespace AppBridge
             {
 
                 InicializaServer();
-                object mbbData;
-                mbbData = com.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref mbbObject, ref OwnerData);
+                object mbbData = com.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref mbbObject, ref OwnerData);
                 Params = "";
                 return mbbData;
             }
@@ -124,8 +122,7 @@ namespace AppBridge
             {
 
                 InicializaServer();
-                object mbbData;
-                mbbData = com.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref mbbObject, ref OwnerData);
+                object mbbData = com.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref mbbObject, ref OwnerData);
                 Params = "";
                 return mbbData;
             }
@@ -141,7 +138,7 @@ namespace AppBridge
             object[] mbbObject;
             if (!(Data is DBNull))
             {
-                mbbObject = (object[])(Data);
+                mbbObject = (object[])Data;
             }
             else
             {
@@ -445,8 +442,7 @@ namespace AppBridge
             try
             {
                 object[] pin = (object[])pDataIN;
-                int resultado = com.GenerarRMT(pin);
-                return resultado;
+                return com.GenerarRMT(pin);
             }
             catch (FaultException Ex)
             {
